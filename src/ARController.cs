@@ -216,8 +216,8 @@ public class ARController : MonoBehaviour
         if (Input.gyro.attitude.x > 0.5f)
             compass = Mathf.Repeat(compass - 180, 360);
 
-        // Not wrapped, so it can fall outside -180..180 (bearing 10 with compass 350 gives -340).
-        bearingDiff = bearing - compass;
+        // Wrapped into -180..180 (bearing 10 with compass 350 gives 20).
+        bearingDiff = Mathf.Repeat(bearing - compass + 180, 360) - 180;
         
         audioController.currentDistance = distance;
 
@@ -337,8 +337,8 @@ public class ARController : MonoBehaviour
         {
         	isOutro = true;
         	
-        	outro.gameObject.SetActive ( true );
             outroAudio.playOnAwake = true;
+        	outro.gameObject.SetActive ( true );
             audioController.gameObject.SetActive(false);
             
         }

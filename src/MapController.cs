@@ -53,9 +53,8 @@ public class MapController : MonoBehaviour
     {
         if (Input.compass.enabled)
         {
-            // Lerp on raw angles does not wrap, so going from 350 to 10 degrees swings the long
-            // way round.
-            rectTransform.rotation = Quaternion.Euler(0, 0, Mathf.Lerp(rectTransform.rotation.eulerAngles.z, Input.compass.trueHeading, 5 * Time.deltaTime));
+            // LerpAngle wraps, so going from 350 to 10 degrees turns the short way round.
+            rectTransform.rotation = Quaternion.Euler(0, 0, Mathf.LerpAngle(rectTransform.rotation.eulerAngles.z, Input.compass.trueHeading, 5 * Time.deltaTime));
             marker.rotation = Quaternion.identity;
         }
         else

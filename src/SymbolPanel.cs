@@ -181,6 +181,7 @@ public class SymbolPanel : MonoBehaviour, IPointerClickHandler    {
 		if (ARController.Instance != null) {
 			ARController.Instance.PuzzleCompleted();
 		}
+		sequencePlaying = false;
     }
 	// Update is called once per frame
 	void Update () {
@@ -193,7 +194,7 @@ public class SymbolPanel : MonoBehaviour, IPointerClickHandler    {
 
     public void OnPointerClick(PointerEventData eventData)
     {
-        if (!sequencePlaying)
+        if (!sequencePlaying && !puzzleActive)
         {
             StartCoroutine("PlaySequence");
             sequencePlaying = true;
