@@ -52,7 +52,7 @@ public class AudioController : MonoBehaviour
             float clampedDistance = Mathf.Max(0, distance - MIN_DISTANCE);
             // Maps distance to a layer step from 0 to Length-1; the first 25 m count as zero. With
             // maxDistance 200, 4 sources and distance 125: (200-100)/200*3 = 1.5.
-            soundStep = ((float)maxDistance - clampedDistance) / (float)maxDistance * (float)(audioSources.Length-1);
+            soundStep = (maxDistance - clampedDistance) / maxDistance * (audioSources.Length-1);
         }
         else
         {
