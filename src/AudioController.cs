@@ -63,8 +63,7 @@ public class AudioController : MonoBehaviour
         {
         		// Source 0 is full whenever soundStep >= -1, i.e. always; source i fades in as
         		// soundStep goes from i-1 to i. At step 1.5, source 2 gets 0.5.
-        		float source  = Mathf.Clamp01 ( soundStep - (i-1) );
-            audioSources[i].volume = source * maxVolumes[i];
+            audioSources[i].volume = Mathf.Clamp01 ( soundStep - (i-1) ) * maxVolumes[i];
         }
 				
 				// Between 25 and 27 m the final volume is kept as is, so it does not flicker at

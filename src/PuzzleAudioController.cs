@@ -54,8 +54,7 @@ public class PuzzleAudioController : MonoBehaviour {
 			// Track i starts fading in at (i - 1) tracks' time and is full one track later, so
 			// tracks 0 and 1 begin audible, e.g. with timePerTrack 10 at elapsed 15, track 2 sits
 			// at 0.5.
-			float val = Mathf.Clamp01 ( (elapsedTime / timePerTrack) - (i - 1));
-			audioSources [i].volume = val * GLOBAL_VOLUME;
+			audioSources [i].volume = Mathf.Clamp01 ( (elapsedTime / timePerTrack) - (i - 1)) * GLOBAL_VOLUME;
 		}
 	}
 }

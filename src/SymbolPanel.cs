@@ -87,8 +87,6 @@ public class SymbolPanel : MonoBehaviour, IPointerClickHandler    {
             if (current.Length == solution.Length)
             {
                 bool[] markers = new bool[solution.Length];
-                char[] c1 = current.ToCharArray();
-                char[] c2 = solution.ToCharArray();
 
                 match = true;
 
@@ -97,7 +95,7 @@ public class SymbolPanel : MonoBehaviour, IPointerClickHandler    {
                     bool found = false;
                     for (int j = 0; j < solution.Length; ++j)
                     {
-                        if (!markers[j] && c1[i] == c2[j])
+                        if (!markers[j] && current[i] == solution[j])
                         {
                             markers[j] = true;
                             found = true;
