@@ -137,14 +137,14 @@ using System.Collections;
             if (assignedSlot)
             {
                 assignedSlot.RemoveSymbol();
-                transform.transform.position = new Vector3 ( transform.position.x, transform.position.y, transform.position.z - Z_PLACED );
+                transform.position = new Vector3 ( transform.position.x, transform.position.y, transform.position.z - Z_PLACED );
                 assignedSlot = null;
             }
            
         		float scale = origScale * 1.2f;
             transform.localScale = new Vector3 ( scale, scale, 1 );
             // Lifted by Z_SELECTED toward the camera while dragged; OnPointerUp removes it again.
-            transform.transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z - Z_SELECTED);
+            transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z - Z_SELECTED);
 
             border.enabled = true;
             isDragged = true;
@@ -187,7 +187,7 @@ using System.Collections;
             transform.localScale = new Vector3 ( origScale, origScale, 1);
       		// Drops the Z_SELECTED lift in every case, so a piece that found no slot stays where
       		// it was released.
-      		transform.transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z + Z_SELECTED);
+      		transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z + Z_SELECTED);
 
             symbolPanel.CheckSequence();
         }
