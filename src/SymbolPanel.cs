@@ -24,7 +24,7 @@ public class SymbolPanel : MonoBehaviour, IPointerClickHandler    {
 
     private SequenceDispatcher sequenceDispatcher;
 
-    private OrderComparer symbolComparer;
+    private OrderComparer slotComparer;
 
     private bool sequencePlaying;
     private bool puzzleActive;
@@ -38,10 +38,10 @@ public class SymbolPanel : MonoBehaviour, IPointerClickHandler    {
 		audioSource = this.GetComponent<AudioSource>();
 		puzzleAudio = GameObject.FindObjectOfType<PuzzleAudioController> ();
 
-        symbolComparer = new OrderComparer();
+        slotComparer = new OrderComparer();
         // Sorting puts slots in reading order, top row first and left to right, which is the order
         // solution is written in.
-        System.Array.Sort<Slot>(slots, symbolComparer);
+        System.Array.Sort<Slot>(slots, slotComparer);
 
         sequenceDispatcher = FindObjectOfType<SequenceDispatcher>();
 
